@@ -1,6 +1,5 @@
 using RALNONO.Server.API.Interface.Data;
 using RALNONO.Server.API.Interface.Dto.Journal;
-using RALNONO.Server.API.Interface.Dto.SignalR;
 using Newtonsoft.Json;
 using System;
 
