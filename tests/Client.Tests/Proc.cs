@@ -14,6 +14,17 @@ namespace RALNONO.Server.API.Client.IO.Console.Tests
     {
         public static readonly string ClientDll = Path.Combine(AppContext.BaseDirectory, "Client.dll");
 
+        /// <summary>
+        /// The stand-in events server from its own output folder, once it listens on its address.
+        /// </summary>
+        public static Proc StartServer(string args = "")
+        {
+            var folder = AppContext.BaseDirectory.Replace(Path.Combine("tests", "Client.Tests"), Path.Combine("stubs", "EventsServer"));
+            var server = new Proc(Path.Combine(folder, "EventsServer.dll"), args);
+            server.WaitFor("Now listening on");
+            return server;
+        }
+
         private readonly Process _process;
         private readonly StringBuilder _output = new StringBuilder();
 
@@ -46,7 +57,10 @@ namespace RALNONO.Server.API.Client.IO.Console.Tests
         public void Dispose()
         {
             if (!_process.HasExited)
+            {
                 _process.Kill(true);
+                _process.WaitForExit(10000);
+            }
             _process.Dispose();
         }
     }

@@ -1,0 +1,24 @@
+using System;
+using System.Threading.Tasks;
+using RALNONO.Server.API.Interface.Dto.Journal;
+using Xunit;
+
+namespace RALNONO.Server.API.Client.IO.Console.Tests
+{
+    [Collection("port 10695")]
+    public class EventsHubConnectionTests
+    {
+        [Fact]
+        public async Task TokenSignInConnectsAndHearsEvents()
+        {
+            using var server = Proc.StartServer();
+            var connection = new EventsHubConnection(useToken: true);
+            var heard = new TaskCompletionSource<API_AccessEventLog>();
+            connection.AccessEventArrived += (s, e) => heard.TrySetResult(e);
+
+            Assert.Equal("Success", await connection.ConnectToHub());
+            server.WriteLine("AccessEventArrived {\"id\":5,\"description\":\"Door 5 opened\"}");
+            Assert.Equal("Door 5 opened", (await heard.Task.WaitAsync(TimeSpan.FromSeconds(20))).Description);
+        }
+    }
+}
