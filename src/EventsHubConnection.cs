@@ -77,6 +77,8 @@ namespace RALNONO.Server.API.Client.IO.Console
                 var message = exception != null ? "Error in connection: " + exception.Message : "Connection to API events Hub closed";
 
                 HubDisconnected?.Invoke(this, message);
+                if (_autoReconnect)
+                    StartReconnecting();
                 
                 return Task.CompletedTask;
             };
