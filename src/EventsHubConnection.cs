@@ -96,13 +96,13 @@ namespace RALNONO.Server.API.Client.IO.Console
             var response = await httpClient.PostAsync("api/Token", new StringContent(loginJson, Encoding.UTF8, "application/json"));
             // Verify the response was successful
             var resString = await response.Content.ReadAsStringAsync();
-            // The body is parsed before the status check; a failure status then returns an empty
-            // token rather than responseModel.Token.
-            var responseModel = JsonSerializer.Deserialize<LoginResult>(resString, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            // A failure status returns an empty token before the body, which may not be JSON, is
+            // parsed.
             if (!response.IsSuccessStatusCode)
             {
                 return "";
             }
+            var responseModel = JsonSerializer.Deserialize<LoginResult>(resString, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
             // Return the new JWT
             return responseModel.Token;

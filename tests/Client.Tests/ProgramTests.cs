@@ -50,7 +50,11 @@ namespace RALNONO.Server.API.Client.IO.Console.Tests
             }
 
             using (Proc.StartServer("--Account:Password=other"))
+            {
                 Assert.Matches("^Failed: .*401", await new EventsHubConnection(useToken: true).ConnectToHub());
+                // An error status with an empty body (404 here) also leaves the token empty.
+                Assert.Matches("^Failed: .*404", await new EventsHubConnection("http://localhost:10695/none/", useToken: true).ConnectToHub());
+            }
         }
     }
 }
