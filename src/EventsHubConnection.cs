@@ -89,11 +89,11 @@ namespace RALNONO.Server.API.Client.IO.Console
             var loginData = new { username = username, password = password };
             // Send the request
             var loginJson = "{ username:\"" + username + "\", password:\"" + password + "\" }";
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             // A null base URL becomes an empty string here, which the Uri constructor rejects with
             // an exception.
             httpClient.BaseAddress = new Uri(_baseUrl ?? string.Empty);
-            var response = await httpClient.PostAsync("api/Token", new StringContent(loginJson, Encoding.UTF8, "application/json"));
+            using var response = await httpClient.PostAsync("api/Token", new StringContent(loginJson, Encoding.UTF8, "application/json"));
             // Verify the response was successful
             var resString = await response.Content.ReadAsStringAsync();
             // A failure status returns an empty token before the body, which may not be JSON, is
