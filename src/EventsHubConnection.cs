@@ -86,7 +86,6 @@ namespace RALNONO.Server.API.Client.IO.Console
 
         private async Task<string> GetToken(string username, string password)
         {
-            var loginData = new { username = username, password = password };
             // Send the request
             var loginJson = "{ username:\"" + username + "\", password:\"" + password + "\" }";
             using var httpClient = new HttpClient();
