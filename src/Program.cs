@@ -41,43 +41,43 @@ namespace RALNONO.Server.API.Client.IO.Console
             // raised once they are in place.
             _hubConnection.IOEventArrived += (x, y) =>
             {
-                var message = JsonConvert.SerializeObject((y));
+                var message = JsonConvert.SerializeObject(y);
                 System.Console.WriteLine("IO event: " + message);
             };
 
             _hubConnection.AccessEventArrived += (x, y) =>
             {
-                var message = JsonConvert.SerializeObject((y));
+                var message = JsonConvert.SerializeObject(y);
                 System.Console.WriteLine("Access event: " + message);
             };
 
             _hubConnection.AlarmEventArrived += (x, y) =>
             {
-                var message = JsonConvert.SerializeObject((y));
+                var message = JsonConvert.SerializeObject(y);
                 System.Console.WriteLine("Alarm event: " + message);
             };
 
             _hubConnection.AuditEventArrived += (x, y) =>
             {
-                var message = JsonConvert.SerializeObject((y));
+                var message = JsonConvert.SerializeObject(y);
                 System.Console.WriteLine("Audit event: " + message);
             };
             
             _hubConnection.CommEventArrived += (x, y) =>
             {
-                var message = JsonConvert.SerializeObject((y));
+                var message = JsonConvert.SerializeObject(y);
                 System.Console.WriteLine("Comm event: " + message);
             };
 
             _hubConnection.TechnicalEventArrived += (x, y) =>
             {
-                var message = JsonConvert.SerializeObject((y));
+                var message = JsonConvert.SerializeObject(y);
                 System.Console.WriteLine("Tech event: " + message);
             };
 
             _hubConnection.GeneralEventArrived += (x, y) =>
             {
-                var message = JsonConvert.SerializeObject((y));
+                var message = JsonConvert.SerializeObject(y);
                 System.Console.WriteLine("General event: " + message);
             };
 
